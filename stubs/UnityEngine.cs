@@ -47,7 +47,7 @@ namespace UnityEngine
 
     public enum PrimitiveType { Sphere, Cylinder }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public sealed class GameObject : Object
     {
@@ -236,17 +236,10 @@ namespace UnityEngine
             }
         }
 
+        // Turns about the object's own axes.
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
         {
-            Quaternion turn = Quaternion.Euler(xAngle, yAngle, zAngle);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotation * turn;
-            }
-            else
-            {
-                rotation = turn * rotation;
-            }
+            localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
         // Looks only at the direct children, active or not.
