@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
@@ -100,7 +101,7 @@ public class XmlParser : MonoBehaviour {
 					case "nodes":
                         // Arc endpoints are looked up by object name, so the nodes element must
                         // come before the arcs element in the file. Otherwise GameObject.Find
-                        // returns null.
+                        // returns null and the arc is skipped.
                         ParseNodes(child, game_node);
 						break;
 
@@ -212,10 +213,10 @@ public class XmlParser : MonoBehaviour {
 				game_node_label_color.GetComponent<TextMesh>().color = Color.red;
 				game_node_label_color.AddComponent<TextFacingCamera>();
 
-				// Parsing follows the current culture's number format.
-				if (float.TryParse(x.Value, out node_x) &&
-					float.TryParse(y.Value, out node_y) &&
-					float.TryParse(z.Value, out node_z))
+				// Parsing uses the invariant culture's number format, whatever the machine's culture.
+				if (float.TryParse(x.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out node_x) &&
+					float.TryParse(y.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out node_y) &&
+					float.TryParse(z.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out node_z))
 				{
 					// File coordinates are divided by 1000, so x=1500 becomes 1.5 world units.
 					game_node.transform.position = 0.001f * new Vector3(node_x, node_y, node_z);
@@ -306,6 +307,12 @@ public class XmlParser : MonoBehaviour {
 				GameObject arc_cylinder = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
 				GameObject started_node = GameObject.Find(node1.Value);
 				GameObject ended_node = GameObject.Find(node2.Value);
+				if (started_node == null || ended_node == null)
+				{
+					Debug.LogErrorFormat("Cannot create arc between unknown nodes '{0}' and '{1}'", node1.Value, node2.Value);
+					Object.Destroy(arc_cylinder);
+					return;
+				}
 
 				arc_cylinder.name = node1.Value + "-" + node2.Value;
 				arc_cylinder.transform.parent = parent.transform;
@@ -454,9 +461,9 @@ public class XmlParser : MonoBehaviour {
 				float min_value;
 				float max_value;
 
-				if (float.TryParse(max.Value, out max_value) &&
-					float.TryParse(min.Value, out min_value) &&
-					float.TryParse(value.Value, out metric_value))
+				if (float.TryParse(max.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out max_value) &&
+					float.TryParse(min.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min_value) &&
+					float.TryParse(value.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out metric_value))
 				{
 					// The bounds are tested on absolute values. With min 0 and max 1, a value of
 					// -0.5 passes.
@@ -533,8 +540,9 @@ public class XmlParser : MonoBehaviour {
 		if (metric_name == node_selected)
 		{
 			// Scale runs from defaultNodeScale at min up to (1 + nodeScaleFactor) times that at
-			// max. For example, value 5 in [0, 10] with factor 1 gives 0.03 × 1.5 = 0.045.
-			float metric_scale = defaultNodeScale * (1 + nodeScaleFactor * ((metric_data.value - metric_data.min) / (metric_data.max - metric_data.min)));
+			// max. For example, value 5 in [0, 10] with factor 1 gives 0.03 × 1.5 = 0.045. Equal
+			// bounds keep defaultNodeScale.
+			float metric_scale = defaultNodeScale * (1 + nodeScaleFactor * (metric_data.max == metric_data.min ? 0 : (metric_data.value - metric_data.min) / (metric_data.max - metric_data.min)));
 			obj.transform.localScale = new Vector3(metric_scale, metric_scale, metric_scale);
 			label.GetComponent<TextMesh>().text = obj.name + "\n" + "V = " + metric_data.value;
 		}

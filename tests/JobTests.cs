@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -14,13 +15,14 @@ using Xunit;
 public class JobTests
 {
     const string Model = @"<network><nodes>
-<node name='A' x='0' y='0' z='1000'><comment>alpha</comment><metrics>
- <metric name='ENTROPY' value='1' min='0' max='4' color='#FF0000'/><metric name='MEAN' value='2' min='0' max='2' color='0x0000FF'/></metrics></node>
+<node name='A' x='0' y='0' z='1000.0'><comment>alpha</comment><metrics>
+ <metric name='ENTROPY' value='1.0' min='0' max='4' color='#FF0000'/><metric name='MEAN' value='2' min='0' max='2' color='0x0000FF'/></metrics></node>
 <node name='B' x='1000' y='0' z='0'><comment>beta</comment><metrics>
- <metric name='ENTROPY' value='3' min='0' max='4' color='#00FF00'/><metric name='MEAN' value='0' min='0' max='2' color='#FFFFFF'/></metrics></node>
+ <metric name='ENTROPY' value='3' min='3' max='3' color='#00FF00'/><metric name='MEAN' value='0' min='0' max='2' color='#FFFFFF'/></metrics></node>
 <node name='C' x='0' y='2000' z='0'><metrics>
  <metric name='ENTROPY' value='4' min='0' max='4' color='#000000'/><metric name='MEAN' value='1' min='0' max='2' color='#888888'/></metrics></node>
 </nodes><arcs>
+<arc node1='A' node2='Z'/>
 <arc node1='A' node2='B'><metrics>
  <metric name='KULLBACK_LEIBLER' value='1' min='0' max='2' color='#FF0000'/><metric name='MUTUAL_INFO' value='2' min='0' max='2' color='#00FF00'/>
  <metric name='NO_ARC' value='0' min='0' max='1' color='#000000'/></metrics></arc>
@@ -71,7 +73,13 @@ public class JobTests
     [Fact]
     public void LoadsNodesAndArcsFromTheModel()
     {
-        Run(Model);
+        // Numbers read the same whatever the machine's culture; an arc to an unknown node is skipped.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        StringWriter errors = Run(Model);
+        CultureInfo.CurrentCulture = culture;
+        Assert.Contains("'A' and 'Z'", errors.ToString());
+        Assert.Equal(1f, Get<NodeMetrics>("Network/Nodes/A").values[NodeMetrics.Key.ENTROPY].value);
         Transform a = At("Network/Nodes/A");
         Near(new Vector3(0, 0, 1), a.position);
         Near(0.03f * Vector3.one, a.localScale);
@@ -102,6 +110,7 @@ public class JobTests
         Assert.Equal("ENTROPY", Get<Text>("NodeRadialMenuUI/Node Size Selected").text);
         Near(0.0375f * Vector3.one, At("Network/Nodes/A").localScale);
         Near(0.06f * Vector3.one, At("Network/Nodes/C").localScale);
+        Near(0.03f * Vector3.one, At("Network/Nodes/B").localScale);
         Assert.Equal("A\nV = 1", Get<TextMesh>("Network/Nodes/A/label").text);
     }
 
