@@ -379,9 +379,10 @@ public class XmlParser : MonoBehaviour {
 						{
                             case "metrics":
                                 // Arcs have no colour label or comment. This throwaway object
-                                // fills both parameters, and ParseMetric destroys it.
+                                // fills both parameters and is destroyed afterwards.
                                 GameObject dummy_color = new GameObject();
                                 ParseMetrics<ArcMetrics>(child, arc_cylinder, game_arcs_label, dummy_color, dummy_color);
+                                Object.Destroy(dummy_color);
                                 break;
 							default:
 								Debug.LogErrorFormat("Unknown type of arc child : {0}", child.Name);
@@ -465,9 +466,7 @@ public class XmlParser : MonoBehaviour {
 					float.TryParse(min.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min_value) &&
 					float.TryParse(value.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out metric_value))
 				{
-					// The bounds are tested on absolute values. With min 0 and max 1, a value of
-					// -0.5 passes.
-					if (Mathf.Abs(metric_value) >= min_value && metric_value <= Mathf.Abs(max_value))
+					if (metric_value >= min_value && metric_value <= max_value)
 					{
 						Metrics.Data metric_data = new Metrics.Data();
 						metric_data.value = metric_value;
