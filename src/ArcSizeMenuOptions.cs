@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 
 public class ArcSizeMenuOptions : ArcMetrics {
-    static UnityEngine.Events.UnityAction dl;
 
     void Start () {
         var menu = GetComponent<VRTK.RadialMenu>();

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 /// Same menu flow as ArcSizeMenuOptions, applied to node colour.
 /// </summary>
 public class NodeColorMenuOptions : NodeMetrics {
-    static UnityEngine.Events.UnityAction dp;
 
     void Start () {
         var menu = GetComponent<VRTK.RadialMenu>();
