@@ -92,22 +92,22 @@ public class NodeSizeMenuOptions : NodeMetrics {
 			// label to hidden without showing empty comments.
 			bool flag = true;
 			foreach(Transform node in Network) {
-				if (((Component)node).transform.Find("comment").gameObject.GetComponent<TextMesh>().text != string.Empty) {
+				if (node.transform.Find("comment").gameObject.GetComponent<TextMesh>().text != string.Empty) {
 					flag = false;
 				}
 			}
 			// Each press moves a node one step through label, comment, then nothing, and back to
 			// label.
 			foreach(Transform node in Network) {
-				if (((Component)node).transform.Find("label").gameObject.activeSelf) {	
-					((Component)node).transform.Find("label").gameObject.SetActive(false);
+				if (node.transform.Find("label").gameObject.activeSelf) {	
+					node.transform.Find("label").gameObject.SetActive(false);
 					if (flag != true) {
-						((Component)node).transform.Find("comment").gameObject.SetActive(true);
+						node.transform.Find("comment").gameObject.SetActive(true);
 					}
-				} else if (((Component)node).transform.Find("comment").gameObject.activeSelf) {
-					((Component)node).transform.Find("comment").gameObject.SetActive(false);
+				} else if (node.transform.Find("comment").gameObject.activeSelf) {
+					node.transform.Find("comment").gameObject.SetActive(false);
 				} else {
-					((Component)node).transform.Find("label").gameObject.SetActive(true);
+					node.transform.Find("label").gameObject.SetActive(true);
 				}
 			}
 		}
