@@ -30,9 +30,9 @@ public class NodeSearchMenu : MonoBehaviour {
 	/// otherwise.
 	/// </summary>
 	void Start() {
-		Transform Network = GameObject.Find("Nodes").transform;
+		Transform nodes = GameObject.Find("Nodes").transform;
 		int comment_id = 0;
-		foreach (Transform node in Network) {
+		foreach (Transform node in nodes) {
 			// Child 1 of each node must carry the TextMesh with the comment; the order of children
 			// is relied on here and in Update.
 			node_comment = node.GetChild(1).gameObject.GetComponent<TextMesh>().text;
@@ -45,7 +45,7 @@ public class NodeSearchMenu : MonoBehaviour {
 	}
 
 	void Update() {
-		Transform Network = GameObject.Find("Nodes").transform;
+		Transform nodes = GameObject.Find("Nodes").transform;
 		// Scrolling and highlighting only run while the grip is held past 0.6, the same threshold
 		// NodeSizeMenuOptions uses to open the search fields.
 		if (OVRInput.Get(OVRInput.Axis1D.PrimaryHandTrigger, OVRInput.Controller.Touch) > 0.6f) {
@@ -137,7 +137,7 @@ public class NodeSearchMenu : MonoBehaviour {
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Top").gameObject.SetActive(false);
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Selected").gameObject.SetActive(false);
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Bot").gameObject.SetActive(false);
-			foreach (Transform node in Network) {
+			foreach (Transform node in nodes) {
 				node.Find("comment").gameObject.GetComponent<TextFacingCamera>().maxDist = 0.6f;
 			}
 		}
@@ -149,7 +149,7 @@ public class NodeSearchMenu : MonoBehaviour {
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Top").gameObject.SetActive(false);
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Selected").gameObject.SetActive(false);
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Bot").gameObject.SetActive(false);
-			foreach (Transform node in Network) {
+			foreach (Transform node in nodes) {
 				node.Find("comment").gameObject.GetComponent<TextFacingCamera>().maxDist = 0.6f;
 			}
 		}

@@ -51,10 +51,10 @@ public class NodeSizeMenuOptions : NodeMetrics {
 
 	void Update() {
 		if (GetComponent<RadialMenuController>().events.touchpadPressed) {
-			Transform Network = GameObject.Find("Nodes").transform;
+			Transform nodes = GameObject.Find("Nodes").transform;
 			Metrics.Data valuesToApply = new Metrics.Data();
 			Dictionary<Key, Metrics.Data> dictionaryToApplyToMax = new Dictionary<Key, Metrics.Data>();
-			foreach (Transform node in Network) {
+			foreach (Transform node in nodes) {
 				dictionaryToApplyToMax = node.GetComponent<NodeMetrics>().values;
 				// Enum.Parse throws if node_selected is not a Key name, so a metric must be chosen
 				// before the touchpad is pressed.
@@ -66,7 +66,7 @@ public class NodeSizeMenuOptions : NodeMetrics {
 	}
 
 	void LateUpdate() {
-		Transform Network = GameObject.Find("Nodes").transform;
+		Transform nodes = GameObject.Find("Nodes").transform;
 
 		if(OVRInput.Get(OVRInput.Touch.Four, OVRInput.Controller.Touch) ) {
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Switch").gameObject.SetActive(true);
@@ -91,14 +91,14 @@ public class NodeSizeMenuOptions : NodeMetrics {
 			// flag stays true only when every node's comment is empty; then the toggle cycles
 			// label to hidden without showing empty comments.
 			bool flag = true;
-			foreach(Transform node in Network) {
+			foreach(Transform node in nodes) {
 				if (node.transform.Find("comment").gameObject.GetComponent<TextMesh>().text != string.Empty) {
 					flag = false;
 				}
 			}
 			// Each press moves a node one step through label, comment, then nothing, and back to
 			// label.
-			foreach(Transform node in Network) {
+			foreach(Transform node in nodes) {
 				if (node.transform.Find("label").gameObject.activeSelf) {	
 					node.transform.Find("label").gameObject.SetActive(false);
 					if (flag != true) {
@@ -122,7 +122,7 @@ public class NodeSizeMenuOptions : NodeMetrics {
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Selected").gameObject.SetActive(true);
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Search Field Bot").gameObject.SetActive(true);
 			GameObject.Find("NodeRadialMenuUI").transform.Find("Node Previous Menu").gameObject.SetActive(true);
-			foreach (Transform node in Network) {
+			foreach (Transform node in nodes) {
 				node.transform.Find("label").gameObject.SetActive(false);
 				node.transform.Find("comment").gameObject.SetActive(true);
 				node.Find("comment").gameObject.GetComponent<TextFacingCamera>().maxDist = 50f;
