@@ -22,28 +22,28 @@ public class NodeSizeMenuOptions : NodeMetrics {
 		{
 			foreach (string name in names) {
 				if (name == metric.ToString()) {
-					var radialMenuButton0 = new RadialMenuButton();
+					var radialMenuButton = new RadialMenuButton();
 					// The lambda captures the foreach variable metric; since C# 5 each iteration
 					// has its own copy, so each button keeps its own metric.
-					radialMenuButton0.OnClick.AddListener(() =>
+					radialMenuButton.OnClick.AddListener(() =>
 						{
 							GameObject.Find("Network").GetComponent<XmlParser>().node_selected =  metric.ToString();
 							GameObject.Find("Node Size Selected").GetComponent<Text>().text = metric.ToString();
 							GameObject.Find("Node Size Selected").GetComponent<Text>().enabled = true;
 						});
-					radialMenuButton0.OnHoverEnter.AddListener(() =>
+					radialMenuButton.OnHoverEnter.AddListener(() =>
 					{
 						GameObject.Find("Node Size Menu Info").GetComponent<Text>().text = metric.ToString();
 						GameObject.Find("Node Size Menu Info").GetComponent<Text>().enabled = true;
 						GameObject.Find("Node Size Selected").GetComponent<Text>().enabled = false;
 					});
-					radialMenuButton0.OnHoverExit.AddListener(() =>
+					radialMenuButton.OnHoverExit.AddListener(() =>
 						{
 							GameObject.Find("Node Size Menu Info").GetComponent<Text>().enabled = false;
 							GameObject.Find("Node Size Selected").GetComponent<Text>().enabled = true;
 						});
 
-					radialMenu.AddButton(radialMenuButton0);
+					radialMenu.AddButton(radialMenuButton);
 				}	
 			}
 		}
@@ -53,13 +53,13 @@ public class NodeSizeMenuOptions : NodeMetrics {
 		if (GetComponent<RadialMenuController>().events.touchpadPressed) {
 			Transform nodes = GameObject.Find("Nodes").transform;
 			Metrics.Data valuesToApply = new Metrics.Data();
-			Dictionary<Key, Metrics.Data> dictionaryToApplyToMax = new Dictionary<Key, Metrics.Data>();
+			Dictionary<Key, Metrics.Data> nodeValues = new Dictionary<Key, Metrics.Data>();
 			foreach (Transform node in nodes) {
-				dictionaryToApplyToMax = node.GetComponent<NodeMetrics>().values;
+				nodeValues = node.GetComponent<NodeMetrics>().values;
 				// Enum.Parse throws if node_selected is not a Key name, so a metric must be chosen
 				// before the touchpad is pressed.
 				Key selectedEnum = (Key) Enum.Parse(typeof(Key), GameObject.Find("Network").GetComponent<XmlParser>().node_selected);
-				valuesToApply = dictionaryToApplyToMax[selectedEnum];
+				valuesToApply = nodeValues[selectedEnum];
 				GameObject.Find("Network").GetComponent<XmlParser>().setNodeAppearance(node.gameObject, valuesToApply, GameObject.Find("Network").GetComponent<XmlParser>().node_selected, node.GetChild(0).gameObject, node.GetChild(0).GetChild(0).gameObject, node.GetChild(1).gameObject);
 			}
 		}
