@@ -80,11 +80,11 @@ public class XmlParser : MonoBehaviour {
 	// Parse network : Instanciate "Nodes" and "Arcs" Object as parent of all nodes and arcs and parse each element
 	void ParseNetwork(XmlNode root)
 	{
-		GameObject game_node = new GameObject("Nodes");
+		GameObject game_nodes = new GameObject("Nodes");
 		GameObject game_arcs = new GameObject("Arcs");
 		GameObject game_arcs_label = new GameObject("Arcs labels");
 
-		game_node.transform.parent = this.transform;
+		game_nodes.transform.parent = this.transform;
 		game_arcs.transform.parent = this.transform;
 		game_arcs_label.transform.parent = game_arcs.transform;
 
@@ -102,7 +102,7 @@ public class XmlParser : MonoBehaviour {
                         // Arc endpoints are looked up by object name, so the nodes element must
                         // come before the arcs element in the file. Otherwise GameObject.Find
                         // returns null and the arc is skipped.
-                        ParseNodes(child, game_node);
+                        ParseNodes(child, game_nodes);
 						break;
 
 					case "arcs":
