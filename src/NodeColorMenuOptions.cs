@@ -83,7 +83,7 @@ public class NodeColorMenuOptions : NodeMetrics {
             GameObject.Find("NodeRadialMenuUI").transform.Find("Node Switch").gameObject.SetActive(false);
         }
 
-        //When touch is up "X" button (4) on the left-hand controller (Show available color metrics)
+        //When touch is up "Y" button (4) on the left-hand controller (Show available color metrics)
         if (OVRInput.GetUp(OVRInput.Button.Four, OVRInput.Controller.Touch)) {
             GameObject.Find("NodeRadialMenuUI").transform.Find("Node Color Menu").gameObject.SetActive(false);
             GameObject.Find("NodeRadialMenuUI").transform.Find("Node Color Menu Info").gameObject.SetActive(false);
@@ -92,7 +92,7 @@ public class NodeColorMenuOptions : NodeMetrics {
             GameObject.Find("Node Indicator").GetComponent<Text>().color = Color.white;
         }
 
-        //When touch is up "Y" button (3) on the left-hand controller (Node Labels)
+        //When touch is up "X" button (3) on the left-hand controller (Node Labels)
         if (OVRInput.Get(OVRInput.Touch.Three, OVRInput.Controller.Touch)) {
             GameObject.Find("NodeRadialMenuUI").transform.Find("Node Activator").gameObject.SetActive(true);
         }

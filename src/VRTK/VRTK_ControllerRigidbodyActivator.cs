@@ -3,7 +3,7 @@ namespace VRTK
     using UnityEngine;
 
     /// <summary>
-    /// This script drops onto an object with a collider and then manages the Rigidbody attached to the Booleans VRTK_InteractTouch scripts on the controllers.
+    /// This script drops onto an object with a collider and then manages the Rigidbody attached to the VRTK_InteractTouch scripts on the controllers.
     /// </summary>
     public class VRTK_ControllerRigidbodyActivator : MonoBehaviour
     {
