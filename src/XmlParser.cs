@@ -304,15 +304,14 @@ public class XmlParser : MonoBehaviour {
 				!string.IsNullOrEmpty(node1.Value) && !string.IsNullOrEmpty(node2.Value))
 			{
 				// Create cylinder and find linked nodes
-				GameObject arc_cylinder = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
 				GameObject started_node = GameObject.Find(node1.Value);
 				GameObject ended_node = GameObject.Find(node2.Value);
 				if (started_node == null || ended_node == null)
 				{
 					Debug.LogErrorFormat("Cannot create arc between unknown nodes '{0}' and '{1}'", node1.Value, node2.Value);
-					Object.Destroy(arc_cylinder);
 					return;
 				}
+				GameObject arc_cylinder = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
 
 				arc_cylinder.name = node1.Value + "-" + node2.Value;
 				arc_cylinder.transform.parent = parent.transform;
